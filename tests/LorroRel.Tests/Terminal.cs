@@ -59,11 +59,11 @@ namespace LorroRel.Tests
             while (true)
             {
                 var client = await listener.AcceptTcpClientAsync();
-                _ = Task.Run(() =>
+                _ = Task.Run(async () =>
                 {
                     using var stream = client.GetStream();
                     var data = new byte[1024];
-                    int count = stream.Read(data, 0, data.Length);
+                    int count = await stream.ReadAsync(data);
                     if (count == 0)
                         return;
                     var message = Encoding.ASCII.GetString(data, 0, count);

@@ -368,9 +368,9 @@ namespace LorroRel.Views
                             stream.Write(data, 0, data.Length);
 
                             data = new byte[256];
-                            stream.Read(data, 0, data.Length);
+                            int bytes = stream.Read(data, 0, data.Length);
 
-                            ReceivedData = Encoding.ASCII.GetString(data, 0, data.Length);
+                            ReceivedData = Encoding.ASCII.GetString(data, 0, bytes);
 
                             stream.Close();
                             client.Close();
