@@ -54,6 +54,10 @@ namespace LorroRel.Tests
 
         public T Find<T>(string name) => Shell.CurrentPage.FindByName<T>(name);
 
+        // The Newland scanner's broadcast of a code
+        public void Scan(string code) =>
+            Android.App.Application.Context.SendBroadcast(new Android.Content.Intent("nlscan.action.SCANNER_RESULT").PutExtra("SCAN_BARCODE1", code));
+
         async Task Serve()
         {
             while (true)

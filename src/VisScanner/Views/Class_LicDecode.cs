@@ -85,7 +85,7 @@ namespace LorroRel.Views
 
         private static byte[] EncryptValue(byte[] rgb, Org.BouncyCastle.Math.BigInteger e, Org.BouncyCastle.Math.BigInteger n, int size)
         {
-            var modulus = new Org.BouncyCastle.Math.BigInteger(rgb);
+            var modulus = new Org.BouncyCastle.Math.BigInteger(1, rgb);
             var encrypted = modulus.ModPow(e, n);
             return GetPaddedValue(encrypted, size);
         }
@@ -142,10 +142,10 @@ namespace LorroRel.Views
             byte[] rb2 = new byte[128];
             byte[] rb3 = new byte[128];
             byte[] rb4 = new byte[128];
-            Buffer.BlockCopy(dl, 129, rb1, 0, 128);
-            Buffer.BlockCopy(dl, 257, rb2, 0, 128);
-            Buffer.BlockCopy(dl, 385, rb3, 0, 128);
-            Buffer.BlockCopy(dl, 513, rb4, 0, 128);
+            Buffer.BlockCopy(dl, 134, rb1, 0, 128);
+            Buffer.BlockCopy(dl, 262, rb2, 0, 128);
+            Buffer.BlockCopy(dl, 390, rb3, 0, 128);
+            Buffer.BlockCopy(dl, 518, rb4, 0, 128);
             var cleartext1 = EncryptValue(rb1, rsa.Exponent, rsa.Modulus, 128);
             var cleartext2 = EncryptValue(rb2, rsa.Exponent, rsa.Modulus, 128);
             var cleartext3 = EncryptValue(rb3, rsa.Exponent, rsa.Modulus, 128);
@@ -158,7 +158,7 @@ namespace LorroRel.Views
 
             var rsa2 = (RsaKeyParameters)new Org.BouncyCastle.OpenSsl.PemReader(new StringReader(V2_Lic_Key74)).ReadObject();
             byte[] bl5b4 = new byte[74];
-            Buffer.BlockCopy(dl, 641, bl5b4, 0, 74);
+            Buffer.BlockCopy(dl, 646, bl5b4, 0, 74);
             var cleartext5 = EncryptValue(bl5b4, rsa2.Exponent, rsa2.Modulus, 74);
             var BL6 = Encoding.ASCII.GetString(cleartext5);
 
