@@ -19,10 +19,7 @@ namespace LorroRel.Tests
             Assert.True(terminal.Shell.FlyoutIsPresented);
 
             terminal.Go("Scan");
-            terminal.Find<Entry>("txt_Initials").Text = "JK";
-            terminal.Find<Entry>("txt_Surname").Text = "Doe";
-            terminal.Find<Entry>("txt_ID").Text = "8001015009087";
-            terminal.Find<Button>("btn_send").SendClicked();
+            terminal.Send("JK", "Doe", "8001015009087");
 
             Assert.StartsWith("JK;Doe;8001015009087;", Assert.Single(terminal.Received));
         }

@@ -5,21 +5,13 @@ namespace LorroRel.Tests
 {
     public class ScanPageTests
     {
-        static void Send(Terminal terminal, string initials, string surname, string id)
-        {
-            terminal.Find<Entry>("txt_Initials").Text = initials;
-            terminal.Find<Entry>("txt_Surname").Text = surname;
-            terminal.Find<Entry>("txt_ID").Text = id;
-            terminal.Find<Button>("btn_send").SendClicked();
-        }
-
         [Fact]
         public void SendSendsTheRecordShowsTheAnswerAndClearsTheForm()
         {
             using var terminal = new Terminal();
             terminal.Go("Scan");
 
-            Send(terminal, "JK", "Doe", "8001015009087");
+            terminal.Send("JK", "Doe", "8001015009087");
 
             var record = $"JK;Doe;8001015009087;;;Demo Scan;1;{terminal.Properties["DeviceSerial_Store"]};0";
             Assert.Equal(record, Assert.Single(terminal.Received));
@@ -35,7 +27,7 @@ namespace LorroRel.Tests
             terminal.Go("Scan");
 
             terminal.Find<Switch>("sw_direction").IsToggled = true;
-            Send(terminal, "JK", "Doe", "8001015009087");
+            terminal.Send("JK", "Doe", "8001015009087");
 
             Assert.Equal("EXIT", terminal.Properties["Direction_Store"]);
             Assert.Equal("EXIT", terminal.Find<Label>("lbl_Direction").Text);
@@ -52,7 +44,7 @@ namespace LorroRel.Tests
             terminal.Properties["RegisEnforce_Store"] = regisEnforce;
             terminal.Go("Scan");
 
-            Send(terminal, initials, surname, id);
+            terminal.Send(initials, surname, id);
 
             Assert.StartsWith(alert, Assert.Single(terminal.Alerts));
             Assert.Empty(terminal.Received);
@@ -66,7 +58,7 @@ namespace LorroRel.Tests
             terminal.Go("Scan");
             terminal.Answers.Enqueue("no");
 
-            Send(terminal, "", "", "8001015009087");
+            terminal.Send("", "", "8001015009087");
             Assert.Empty(terminal.Received);
 
             terminal.Answers.Enqueue("yes");
@@ -83,7 +75,7 @@ namespace LorroRel.Tests
             terminal.Reply = message => "Error: visitor refused";
             terminal.Go("Scan");
 
-            Send(terminal, "JK", "Doe", "8001015009087");
+            terminal.Send("JK", "Doe", "8001015009087");
 
             Assert.Equal("Error!: Error: visitor refused", Assert.Single(terminal.Alerts));
             Assert.Empty(terminal.Toasts);

@@ -54,6 +54,15 @@ namespace LorroRel.Tests
 
         public T Find<T>(string name) => Shell.CurrentPage.FindByName<T>(name);
 
+        // The Scan page's form filled in and sent
+        public void Send(string initials, string surname, string id)
+        {
+            Find<Entry>("txt_Initials").Text = initials;
+            Find<Entry>("txt_Surname").Text = surname;
+            Find<Entry>("txt_ID").Text = id;
+            Find<Button>("btn_send").SendClicked();
+        }
+
         // The Newland scanner's broadcast of a code
         public void Scan(string code) =>
             Android.App.Application.Context.SendBroadcast(new Android.Content.Intent("nlscan.action.SCANNER_RESULT").PutExtra("SCAN_BARCODE1", code));
