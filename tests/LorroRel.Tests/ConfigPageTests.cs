@@ -46,5 +46,20 @@ namespace LorroRel.Tests
             Assert.False(terminal.Find<CheckBox>("chk_Reg_enforce").IsEnabled);
             Assert.False(terminal.Find<Button>("Save").IsVisible);
         }
+
+        [Fact]
+        public void FailedReadWithNoStoredPasswordStillAsksAndUnlocksNothing()
+        {
+            using var terminal = new Terminal { Reply = message => null };
+            terminal.Properties.Remove("PW_Store");
+            terminal.Answers.Enqueue("12345");
+
+            terminal.Go("Device Configuration");
+
+            var prompt = "Password: Enter password to change values";
+            Assert.Equal(new[] { "Error: Network not connected", prompt, "Error: Incorrect password!", prompt }, terminal.Alerts);
+            Assert.False(terminal.Find<Entry>("txt_DeviceName").IsEnabled);
+            Assert.False(terminal.Find<Button>("Save").IsVisible);
+        }
     }
 }

@@ -82,7 +82,14 @@ namespace LorroRel.Tests
                     var message = Encoding.ASCII.GetString(data, 0, count);
                     lock (Received)
                         Received.Add(message);
-                    stream.Write(Encoding.ASCII.GetBytes(Reply(message)));
+                    var reply = Reply(message);
+                    if (reply == null)
+                    {
+                        // no answer: the connection is reset, so the app's read fails
+                        client.Client.Close(0);
+                        return;
+                    }
+                    stream.Write(Encoding.ASCII.GetBytes(reply));
                 });
             }
         }

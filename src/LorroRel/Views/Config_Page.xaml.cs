@@ -281,7 +281,7 @@ namespace LorroRel.Views
         private async void ask_PasswordAsync()
         {
             //********** READ STORED PASSWORD   *********//
-            string Stored_PW = Application.Current.Properties["PW_Store"] as string;
+            string Stored_PW = Application.Current.Properties.ContainsKey("PW_Store") ? Application.Current.Properties["PW_Store"] as string : null;
             
             //********** ASK PASSWORD FOR USER CONFIG   *********//
             string Entered_PW = await DisplayPromptAsync("Password", "Enter password to change values","OK","Cancel", null, -1, null, "");
