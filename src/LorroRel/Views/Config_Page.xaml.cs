@@ -215,7 +215,6 @@ namespace LorroRel.Views
             //********** DISPLAY ERROR MESSAGE, CANNOT CONNET TO SCAN SERVER   *********//
             catch (Exception ex)
             {
-                _ = ex;
                 await DisplayAlert("Connection Error!", "Can not connect to Scan Server\nCheck WiFi connection and make sure Scan Server IP address is correct", "Ok");
             }
         }
