@@ -85,8 +85,8 @@ namespace LorroRel.Views
 
         private static byte[] EncryptValue(byte[] rgb, Org.BouncyCastle.Math.BigInteger e, Org.BouncyCastle.Math.BigInteger n, int size)
         {
-            var modulus = new Org.BouncyCastle.Math.BigInteger(1, rgb);
-            var encrypted = modulus.ModPow(e, n);
+            var block = new Org.BouncyCastle.Math.BigInteger(1, rgb);
+            var encrypted = block.ModPow(e, n);
             return GetPaddedValue(encrypted, size);
         }
 
@@ -157,9 +157,9 @@ namespace LorroRel.Views
             var BL5 = Encoding.ASCII.GetString(cleartext4);
 
             var rsa2 = (RsaKeyParameters)new Org.BouncyCastle.OpenSsl.PemReader(new StringReader(V2_Lic_Key74)).ReadObject();
-            byte[] bl5b4 = new byte[74];
-            Buffer.BlockCopy(dl, 646, bl5b4, 0, 74);
-            var cleartext5 = EncryptValue(bl5b4, rsa2.Exponent, rsa2.Modulus, 74);
+            byte[] rb5 = new byte[74];
+            Buffer.BlockCopy(dl, 646, rb5, 0, 74);
+            var cleartext5 = EncryptValue(rb5, rsa2.Exponent, rsa2.Modulus, 74);
             var BL6 = Encoding.ASCII.GetString(cleartext5);
 
             data_returned = ASCIITOHex(BL1 + BL2 + BL3 + BL4 + BL5 + BL6); //Return all the data as sent down

@@ -99,7 +99,7 @@ namespace LorroRel.Views
 
         string HEX_data;
         string ASCII_data;
-        int isint;
+        int extraNib_Value;
         bool bool_startup_Check = false;
         bool bool_tryConnect_success = false;
 
@@ -505,11 +505,11 @@ namespace LorroRel.Views
             }
 
             string extraNib = data_hex.Substring(12, 1);
-            isint = 0;
+            extraNib_Value = 0;
 
-            if (int.TryParse(extraNib, out isint))
+            if (int.TryParse(extraNib, out extraNib_Value))
             {
-                if (isint < 9)
+                if (extraNib_Value < 9)
                 {
                     Class_LicDecode.bigPositive = true;
                 }
@@ -539,23 +539,23 @@ namespace LorroRel.Views
 
             string trimASCII = ASCII_data.Substring(10, 200);
 
-            List<int> marker_D7 = new List<int>();
-            marker_D7.Clear();
+            List<int> marker_locations = new List<int>();
+            marker_locations.Clear();
             int marker_location = trimASCII.IndexOf('?');
             while (marker_location > -1)
             {
-                marker_D7.Add(marker_location);
+                marker_locations.Add(marker_location);
                 marker_location = trimASCII.IndexOf('?', (marker_location + 1));
             }
 
-            if (marker_D7.Count < 12 || marker_D7[11] + 1 + 13 > trimASCII.Length)
+            if (marker_locations.Count < 12 || marker_locations[11] + 1 + 13 > trimASCII.Length)
             {
                 return;
             }
 
-            txt_Surname.Text = trimASCII.Substring(marker_D7[3] + 1, (marker_D7[4] - marker_D7[3] - 1));
-            txt_Initials.Text = trimASCII.Substring(marker_D7[4] + 1, (marker_D7[5] - marker_D7[4] - 1));
-            txt_ID.Text = trimASCII.Substring(marker_D7[11] + 1, 13);
+            txt_Surname.Text = trimASCII.Substring(marker_locations[3] + 1, (marker_locations[4] - marker_locations[3] - 1));
+            txt_Initials.Text = trimASCII.Substring(marker_locations[4] + 1, (marker_locations[5] - marker_locations[4] - 1));
+            txt_ID.Text = trimASCII.Substring(marker_locations[11] + 1, 13);
             txt_Expiry.Text = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss");
         }
 
